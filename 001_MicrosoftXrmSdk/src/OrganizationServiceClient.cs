@@ -87,18 +87,6 @@ namespace Microsoft.Xrm.Sdk {
         public OrganizationServiceClient() {
         }
     
-        public OrganizationServiceClient(string endpointConfigurationName) : 
-                base(endpointConfigurationName) {
-        }
-    
-        public OrganizationServiceClient(string endpointConfigurationName, string remoteAddress) : 
-                base(endpointConfigurationName, remoteAddress) {
-        }
-    
-        public OrganizationServiceClient(string endpointConfigurationName, System.ServiceModel.EndpointAddress remoteAddress) : 
-                base(endpointConfigurationName, remoteAddress) {
-        }
-    
         public OrganizationServiceClient(System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 
                 base(binding, remoteAddress) {
         }

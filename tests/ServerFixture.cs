@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using CrmServer;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>
+    /// The stand-in servers, started in-process on free ports with the README's sample data.
+    /// </summary>
+    public sealed class ServerFixture : IAsyncLifetime
+    {
+        public StandIn Server { get; private set; }
+
+        public async Task InitializeAsync()
+        {
+            int[] ports = Enumerable.Range(0, 5).Select(_ =>
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                return port;
+            }).ToArray();
+            Server = await StandIn.StartAsync(Path.Combine(AppContext.BaseDirectory, "sample-data.json"), ports);
+        }
+
+        public Task DisposeAsync() => Server.StopAsync();
+
+        public Uri Url(string mode) => new Uri(Server.OrganizationServiceUrl(mode));
+
+        /// <summary>
+        /// Subscribes, starts, and returns the first event's arguments.
+        /// </summary>
+        public static async Task<T> Event<T>(Action<EventHandler<T>> subscribe, Action start)
+        {
+            var completion = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+            subscribe((sender, e) => completion.TrySetResult(e));
+            start();
+            return await completion.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        }
+    }
+
+    [CollectionDefinition("server")]
+    public sealed class ServerCollection : ICollectionFixture<ServerFixture>
+    {
+    }
+}
