@@ -35,6 +35,14 @@ namespace Tests
 
         public Uri Url(string mode) => new Uri(Server.OrganizationServiceUrl(mode));
 
+        private static readonly TaskScheduler OneAtATime = new ConcurrentExclusiveSchedulerPair().ExclusiveScheduler;
+
+        /// <summary>
+        /// Runs the action as one work item of a serial scheduler, as on the app's UI thread: what
+        /// it starts, such as a metadata load, continues only after it has subscribed.
+        /// </summary>
+        public static Task<T> Serially<T>(Func<T> action) => Task.Factory.StartNew(action, System.Threading.CancellationToken.None, TaskCreationOptions.None, OneAtATime);
+
         /// <summary>
         /// Subscribes, starts, and returns the first event's arguments.
         /// </summary>

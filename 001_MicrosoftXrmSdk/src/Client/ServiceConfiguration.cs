@@ -91,6 +91,7 @@ namespace Microsoft.Xrm.Sdk.Client
 
         private void ServiceMetadataUtility_MetadataLoaded(object sender, ServiceMetadataLoadedEventArgs e)
         {
+            this.ServiceEndpoints = e.ServiceEndpointMetadata.ServiceEndpoints;
             OnMetadataLoaded(e);
         }
 
