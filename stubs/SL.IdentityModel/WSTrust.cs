@@ -159,7 +159,7 @@ namespace SL.IdentityModel.Protocols.WSTrust
             return new XDocument(new XElement(Soap + "Envelope",
                 new XAttribute(XNamespace.Xmlns + "s", Soap), new XAttribute(XNamespace.Xmlns + "a", Wsa), new XAttribute(XNamespace.Xmlns + "u", Wsu),
                 new XElement(Soap + "Header",
-                    new XElement(Wsa + "Action", new XAttribute(Soap + "mustUnderstand", "1"), _trust + "/RST/Issue"),
+                    new XElement(Wsa + "Action", new XAttribute(Soap + "mustUnderstand", "1"), _trust.NamespaceName + "/RST/Issue"),
                     new XElement(Wsa + "MessageID", "urn:uuid:" + Guid.NewGuid()),
                     new XElement(Wsa + "ReplyTo", new XElement(Wsa + "Address", "http://www.w3.org/2005/08/addressing/anonymous")),
                     new XElement(Wsa + "To", new XAttribute(Soap + "mustUnderstand", "1"), _remoteAddress.Uri.AbsoluteUri),

@@ -379,6 +379,7 @@ namespace Microsoft.Xrm.Sdk.Client
                     // this STS is reported as a sign-in failure rather than running the action.
                     eventHandler = (s, e) =>
                     {
+                        this.CrossRealmIssuersLoaded -= eventHandler;
                         if (CrossRealmIssuerEndpointsAvailableForSts(crossRealmSts))
                         {
                             authenticateAction();
@@ -389,9 +390,8 @@ namespace Microsoft.Xrm.Sdk.Client
                         }
                     };
 
-                    // This handler is never removed after a successful load. It stays subscribed,
-                    // and it fires again on any later cross-realm load, including loads for other
-                    // STSs.
+                    // The handler removes itself when it runs, so a later cross-realm load, for
+                    // this or another STS, does not run this sign-in again.
                     this.CrossRealmIssuersLoaded += eventHandler;
 
                     try
