@@ -29,6 +29,13 @@ namespace Tests
                 return port;
             }).ToArray();
             Server = await StandIn.StartAsync(Path.Combine(AppContext.BaseDirectory, "sample-data.json"), ports);
+            // The app's settings and local folder, for the tests that run the app's classes in this process.
+            Environment.SetEnvironmentVariable("WINRT_LOCALSTATE", Directory.CreateTempSubdirectory("crmfield-tests").FullName);
+            var settings = Windows.Storage.ApplicationData.Current.LocalSettings.Values;
+            settings["CrmServerUrl"] = Server.OrganizationServiceUrl("fed");
+            settings["CrmUserName"] = "alice@contoso.com";
+            settings["CrmPassword"] = "alice-pass";
+            settings["GeocodeServiceUrl"] = Server.GeocodeServiceUrl;
         }
 
         public Task DisposeAsync() => Server.StopAsync();

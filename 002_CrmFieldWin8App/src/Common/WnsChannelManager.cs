@@ -1,19 +1,15 @@
 using System;
 using Entity = Microsoft.Xrm.Sdk.Entity;
 using System.Threading.Tasks;
-using Windows.Foundation;
 using Windows.Networking.PushNotifications;
 using Windows.UI.Popups;
-using Callisto.Controls;
 using System.Runtime.CompilerServices;
 using Windows.Storage;
-using Windows.UI.Core;
 using CRMField.Win8App.Common;
 using CrmField.Win8App.Data;
 using Microsoft.Crm.Sdk.Messages;
 using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Sdk.Messages;
-using Microsoft.Xrm.Sdk.Metadata;
 using Microsoft.Xrm.Sdk.Query;
 
 namespace CrmField.Win8App.Common {

@@ -231,9 +231,9 @@ namespace CrmField.Win8App.Data
             //Process dirty Appointments
             foreach (var appointment in AllGroups.SelectMany(group => group.Items).Where(item => item.IsDirty))
             {
-                // Only MarkComplete sets status 8, so any other dirty appointment is treated as a
-                // moved date.
-                if (appointment.StatusCode.Value == 8)
+                // Only MarkComplete sets status 8, so any other dirty appointment, including one
+                // with no status (the fetch does not ask for it), is treated as a moved date.
+                if (appointment.StatusCode != null && appointment.StatusCode.Value == 8)
                     await MarkCompleteOnService(appointment);
                 else
                     await ReScheduleOnService(appointment);

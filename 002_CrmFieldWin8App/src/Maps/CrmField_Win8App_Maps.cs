@@ -95,4 +95,132 @@ namespace CrmField.Win8App.Maps
             "GeocodeResponseSummaryFault", Name="ResponseSummary", Namespace="http://dev.virtualearth.net/webservices/v1/common")]
 		System.Threading.Tasks.Task<GeocodeResponse> ReverseGeocodeAsync(ReverseGeocodeRequest request);
 	}
+	
+	[global::System.Runtime.Serialization.DataContractAttribute(Name="Credentials", Namespace="http://dev.virtualearth.net/webservices/v1/common")]
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+	public partial class Credentials
+	{
+		
+		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		public string ApplicationId { get; set; }
+	}
+	
+	[global::System.Runtime.Serialization.DataContractAttribute(Name="ConfidenceFilter", Namespace="http://dev.virtualearth.net/webservices/v1/common")]
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+	public partial class ConfidenceFilter
+	{
+		
+		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		public Confidence MinimumConfidence { get; set; }
+	}
+	
+	[global::System.Runtime.Serialization.DataContractAttribute(Name="GeocodeRequest", Namespace="http://dev.virtualearth.net/webservices/v1/geocode")]
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+	public partial class GeocodeRequest
+	{
+		
+		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		public Credentials Credentials { get; set; }
+		
+		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		public string Query { get; set; }
+	}
+	
+	[global::System.Runtime.Serialization.DataContractAttribute(Name="ReverseGeocodeRequest", Namespace="http://dev.virtualearth.net/webservices/v1/geocode")]
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+	public partial class ReverseGeocodeRequest
+	{
+	}
+	
+	[global::System.Runtime.Serialization.DataContractAttribute(Name="ResponseSummary", Namespace="http://dev.virtualearth.net/webservices/v1/common")]
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+	public partial class ResponseSummary
+	{
+	}
+	
+	[global::System.Runtime.Serialization.DataContractAttribute(Name="GeocodeResponse", Namespace="http://dev.virtualearth.net/webservices/v1/geocode")]
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+	public partial class GeocodeResponse
+	{
+		
+		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		public global::System.Collections.ObjectModel.ObservableCollection<GeocodeResult> Results { get; set; }
+	}
+	
+	[global::System.Runtime.Serialization.DataContractAttribute(Name="GeocodeResult", Namespace="http://dev.virtualearth.net/webservices/v1/geocode")]
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+	public partial class GeocodeResult
+	{
+		
+		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		public global::System.Collections.ObjectModel.ObservableCollection<GeocodeLocation> Locations { get; set; }
+	}
+	
+	[global::System.Runtime.Serialization.DataContractAttribute(Name="GeocodeLocation", Namespace="http://dev.virtualearth.net/webservices/v1/common")]
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+	public partial class GeocodeLocation
+	{
+		
+		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		public double Latitude { get; set; }
+		
+		[global::System.Runtime.Serialization.DataMemberAttribute()]
+		public double Longitude { get; set; }
+	}
+	
+	[global::System.Diagnostics.DebuggerStepThroughAttribute()]
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+	public partial class GeocodeServiceClient : global::System.ServiceModel.ClientBase<IGeocodeService>, IGeocodeService
+	{
+		
+		public GeocodeServiceClient(EndpointConfiguration endpointConfiguration) : 
+				base(GeocodeServiceClient.GetBindingForEndpoint(endpointConfiguration), GeocodeServiceClient.GetEndpointAddress(endpointConfiguration))
+		{
+			this.Endpoint.Name = endpointConfiguration.ToString();
+		}
+		
+		public System.Threading.Tasks.Task<GeocodeResponse> GeocodeAsync(GeocodeRequest request)
+		{
+			return base.Channel.GeocodeAsync(request);
+		}
+		
+		public System.Threading.Tasks.Task<GeocodeResponse> ReverseGeocodeAsync(ReverseGeocodeRequest request)
+		{
+			return base.Channel.ReverseGeocodeAsync(request);
+		}
+		
+		private static global::System.ServiceModel.Channels.Binding GetBindingForEndpoint(EndpointConfiguration endpointConfiguration)
+		{
+			if ((endpointConfiguration == EndpointConfiguration.BasicHttpBinding_IGeocodeService))
+			{
+				global::System.ServiceModel.BasicHttpBinding result = new global::System.ServiceModel.BasicHttpBinding();
+				result.MaxBufferSize = int.MaxValue;
+				result.ReaderQuotas = global::System.Xml.XmlDictionaryReaderQuotas.Max;
+				result.MaxReceivedMessageSize = int.MaxValue;
+				result.AllowCookies = true;
+				return result;
+			}
+			throw new global::System.InvalidOperationException(string.Format("Could not find endpoint with name \'{0}\'.", endpointConfiguration));
+		}
+		
+		/// <summary>
+		/// The generated default address, unless the GeocodeServiceUrl setting names another.
+		/// </summary>
+		private static global::System.ServiceModel.EndpointAddress GetEndpointAddress(EndpointConfiguration endpointConfiguration)
+		{
+			if ((endpointConfiguration == EndpointConfiguration.BasicHttpBinding_IGeocodeService))
+			{
+				return new global::System.ServiceModel.EndpointAddress(
+					global::Windows.Storage.ApplicationData.Current.LocalSettings.Values["GeocodeServiceUrl"] as string
+					?? "http://dev.virtualearth.net/webservices/v1/geocodeservice/GeocodeService.svc");
+			}
+			throw new global::System.InvalidOperationException(string.Format("Could not find endpoint with name \'{0}\'.", endpointConfiguration));
+		}
+		
+		public enum EndpointConfiguration
+		{
+			
+			BasicHttpBinding_IGeocodeService,
+		}
+	}
 }
