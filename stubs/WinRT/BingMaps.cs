@@ -1,6 +1,5 @@
 // Stand-in for the Bing.Maps map control, not the real control: it draws nothing and records
 // what it would show (centre, zoom, children and their positions).
-using System;
 using System.Collections.ObjectModel;
 using Windows.UI.Xaml;
 
@@ -38,19 +37,16 @@ namespace Bing.Maps
 
     public sealed class Map : DependencyObject
     {
-        public Collection<DependencyObject> Children { get; } = new Collection<DependencyObject>();
+        public ObservableCollection<DependencyObject> Children { get; } = new ObservableCollection<DependencyObject>();
 
         public Location Center { get; private set; } = new Location();
 
         public double ZoomLevel { get; private set; } = 1;
 
-        public event EventHandler ViewChanged;
-
         public void SetView(Location center, double zoomLevel)
         {
             Center = center;
             ZoomLevel = zoomLevel;
-            ViewChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 }
