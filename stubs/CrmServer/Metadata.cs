@@ -33,6 +33,7 @@ namespace CrmServer
             string[] authentication = { "ActiveDirectory", "Federation", "LiveId", "OnlineFederation" };
             string[] issuerRoots = { null, _standIn.StsRoot, _standIn.LiveIdRoot, _standIn.OrgIdRoot };
             int index = System.Array.IndexOf(modes, mode);
+            System.Console.WriteLine("GET " + context.Request.Path + context.Request.QueryString);
             if (!context.Request.Query.ContainsKey("wsdl") || index < 0 || (service != "Organization" && service != "Discovery"))
             {
                 return Results.NotFound();
@@ -76,6 +77,7 @@ namespace CrmServer
         /// </summary>
         public IResult TokenServiceMex(HttpContext context, string root)
         {
+            System.Console.WriteLine("GET " + root + Trust + "mex");
             string[] ports = root == _standIn.LiveIdRoot ? new[] { "2005/usernamemixed" }
                 : root == _standIn.OrgIdRoot ? new[] { "13/usernamemixed", "13/issuedtokenmixedsymmetricbasic256", "13/issuedtokenmixedasymmetricbasic256" }
                 : new[] { "2005/usernamemixed", "2005/issuedtokenmixedsymmetricbasic256", "13/usernamemixed", "13/kerberosmixed", "13/issuedtokenmixedsymmetricbasic256", "13/issuedtokenmixedasymmetricbasic256" };
