@@ -36,6 +36,8 @@ namespace Tests
             settings["CrmUserName"] = "alice@contoso.com";
             settings["CrmPassword"] = "alice-pass";
             settings["GeocodeServiceUrl"] = Server.GeocodeServiceUrl;
+            // The app's one connection is made as on its UI thread, where its metadata events follow its subscriptions.
+            await Serially(CRMField.Win8App.Common.CrmContextManager.GetConnectionAsync).Unwrap();
         }
 
         public Task DisposeAsync() => Server.StopAsync();
