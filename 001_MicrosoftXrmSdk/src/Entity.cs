@@ -84,17 +84,11 @@ namespace Microsoft.Xrm.Sdk
             set { _entities = value; }
         }
 
-        [DataMember]
-        public string EntityName { get; set; }
     }
 
     [DataContract(Name = "EntityReference", Namespace = XrmNamespaces.Contracts)]
     public class EntityReference
     {
-        public EntityReference()
-        {
-        }
-
         public EntityReference(string logicalName, Guid id)
         {
             this.LogicalName = logicalName;
@@ -106,9 +100,6 @@ namespace Microsoft.Xrm.Sdk
 
         [DataMember]
         public string LogicalName { get; set; }
-
-        [DataMember]
-        public string Name { get; set; }
     }
 
     [CollectionDataContract(Name = "EntityReferenceCollection", Namespace = XrmNamespaces.Contracts, ItemName = "EntityReference")]
@@ -119,10 +110,6 @@ namespace Microsoft.Xrm.Sdk
     [DataContract(Name = "OptionSetValue", Namespace = XrmNamespaces.Contracts)]
     public class OptionSetValue
     {
-        public OptionSetValue()
-        {
-        }
-
         public OptionSetValue(int value)
         {
             this.Value = value;
@@ -135,10 +122,6 @@ namespace Microsoft.Xrm.Sdk
     [DataContract(Name = "Relationship", Namespace = XrmNamespaces.Contracts)]
     public class Relationship
     {
-        public Relationship()
-        {
-        }
-
         public Relationship(string schemaName)
         {
             this.SchemaName = schemaName;
@@ -197,11 +180,6 @@ namespace Microsoft.Xrm.Sdk
         {
             get { return _results ?? (_results = new ParameterCollection()); }
             set { _results = value; }
-        }
-
-        public object this[string parameterName]
-        {
-            get { return this.Results[parameterName]; }
         }
     }
 }

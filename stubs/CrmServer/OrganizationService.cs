@@ -222,7 +222,7 @@ namespace CrmServer
                     Func<Entity, object> key = record => Value(record, (string)order.Attribute("attribute"));
                     records = (string)order.Attribute("descending") == "true" ? records.OrderByDescending(key, Comparer<object>.Default) : records.OrderBy(key, Comparer<object>.Default);
                 }
-                var collection = new EntityCollection { EntityName = entityName };
+                var collection = new EntityCollection();
                 foreach (Entity record in records)
                 {
                     collection.Entities.Add(Project(record, columns.Count == 0 ? null : columns));

@@ -90,8 +90,6 @@ namespace Windows.Storage
             _path = path;
         }
 
-        public string Path => _path;
-
         public Task<StorageFile> GetFileAsync(string name)
         {
             string file = System.IO.Path.Combine(_path, name);

@@ -55,7 +55,7 @@ namespace Windows.UI.Xaml
 
         public static Application Current { get; private set; }
 
-        public ResourceDictionary Resources { get; set; }
+        public ResourceDictionary Resources { get; }
 
         protected virtual void OnLaunched(LaunchActivatedEventArgs args)
         {

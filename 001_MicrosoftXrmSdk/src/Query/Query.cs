@@ -8,10 +8,6 @@ namespace Microsoft.Xrm.Sdk.Query
     {
         private Collection<string> _columns;
 
-        public ColumnSet()
-        {
-        }
-
         public ColumnSet(bool allColumns)
         {
             this.AllColumns = allColumns;
@@ -45,10 +41,6 @@ namespace Microsoft.Xrm.Sdk.Query
     [DataContract(Name = "FetchExpression", Namespace = XrmNamespaces.Contracts)]
     public sealed class FetchExpression : QueryBase
     {
-        public FetchExpression()
-        {
-        }
-
         public FetchExpression(string query)
         {
             this.Query = query;
