@@ -148,7 +148,7 @@ namespace Tests
             Assert.Single(request.Descendants("device-token"));
             Assert.Equal("urn:crm", request.Descendants(trust + "RequestSecurityToken").Descendants().First(e => e.Name.LocalName == "Address").Value);
             Assert.Empty(request.Descendants(trust + "KeyType"));
-            Assert.Empty(request.Descendants().Where(e => e.Name.LocalName == "PolicyReference"));
+            Assert.DoesNotContain(request.Descendants(), e => e.Name.LocalName == "PolicyReference");
 
             rst.KeyType = "http://docs.oasis-open.org/ws-sx/ws-trust/200512/Bearer";
             var token = new RequestSecurityTokenResponse { RequestedSecurityToken = new RequestedSecurityToken(new XElement("issued")) };
