@@ -47,7 +47,7 @@ namespace CrmServer
             Console.WriteLine("Issue " + version + "/" + port + " at " + root + (name == null ? " for a token" : " for " + name));
             try
             {
-                if (rst == null || (version != "13" && version != "2005") || liveId != (version == "2005") || (root == _standIn.OrgIdRoot && version != "13"))
+                if (rst == null || version != (liveId ? "2005" : "13"))
                 {
                     throw new SoapFault("This STS serves no WS-Trust " + version + " request here.");
                 }
