@@ -68,6 +68,21 @@ namespace Tests
         }
 
         [Fact]
+        public async Task EachIdentityProviderLookupIsRaisedOnceForItsOwnUser()
+        {
+            OrganizationServiceConfiguration configuration = await Configuration("online");
+            var raised = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            configuration.IdentityProviderLoaded += (s, e) => raised.Enqueue(e.UserPrincipalName);
+            string[] users = { "alice@contoso.com", "bob@fabrikam.com", "alice@contoso.com" };
+            foreach (string user in users)
+            {
+                await Event<IdentityProvidersLoadCompletedEventArgs>(h => configuration.IdentityProviderLoaded += h, () => configuration.GetIdentityProvider(user));
+            }
+
+            Assert.Equal(users, raised);
+        }
+
+        [Fact]
         public async Task UnknownDomainComesBackAsError()
         {
             OrganizationServiceConfiguration configuration = await Configuration("online");

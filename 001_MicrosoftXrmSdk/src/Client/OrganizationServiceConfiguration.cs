@@ -307,7 +307,9 @@ namespace Microsoft.Xrm.Sdk.Client
         public void GetIdentityProvider(string userPrincipalName)
         {
             // Subscribes before starting the lookup, so a load that completes during the call is
-            // still forwarded.
+            // still forwarded; the earlier call's forwarder is removed first, so each result is
+            // forwarded once.
+            service.IdentityProviderLoaded -= innerService_IdentityProviderLoaded;
             service.IdentityProviderLoaded += innerService_IdentityProviderLoaded;
             service.GetIdentityProvider(userPrincipalName);
         }
