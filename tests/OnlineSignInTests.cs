@@ -108,6 +108,14 @@ namespace Tests
             AuthenticationCompletedEventArgs exchanged = await Authenticate(configuration, tokenCredentials);
             Assert.Same(tokenCredentials, exchanged.Result.SupportingCredentials);
             Assert.Equal(_fixture.Server.OrgIdRoot, Issuer(exchanged.Result.SecurityTokenResponse));
+
+            // Two sign-ins started together: each lookup answers its own user.
+            AuthenticationCompletedEventArgs[] both = await Events<AuthenticationCompletedEventArgs>(h => configuration.AuthenticationComplete += h, () =>
+            {
+                configuration.Authenticate(new AuthenticationCredentials { ClientCredentials = Credentials("alice@contoso.com", "alice-pass") });
+                configuration.Authenticate(new AuthenticationCredentials { ClientCredentials = Credentials("bob@fabrikam.com", "bob-pass") });
+            }, 2);
+            Assert.Equal(new[] { "alice@contoso.com", "bob@fabrikam.com" }, both.Select(e => e.Error == null ? e.Result.SecurityTokenResponse.RequestedSecurityToken.SecurityTokenXml.Descendants().Last().Value : e.Error.Message).OrderBy(u => u));
         }
 
         [Fact]

@@ -55,10 +55,23 @@ namespace Tests
         /// <summary>
         /// Subscribes, starts, and returns the first event's arguments.
         /// </summary>
-        public static async Task<T> Event<T>(Action<EventHandler<T>> subscribe, Action start)
+        public static async Task<T> Event<T>(Action<EventHandler<T>> subscribe, Action start) => (await Events(subscribe, start, 1))[0];
+
+        /// <summary>
+        /// Subscribes, starts, and returns the first count events' arguments in the order raised.
+        /// </summary>
+        public static async Task<T[]> Events<T>(Action<EventHandler<T>> subscribe, Action start, int count)
         {
-            var completion = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
-            subscribe((sender, e) => completion.TrySetResult(e));
+            var raised = new System.Collections.Concurrent.ConcurrentQueue<T>();
+            var completion = new TaskCompletionSource<T[]>(TaskCreationOptions.RunContinuationsAsynchronously);
+            subscribe((sender, e) =>
+            {
+                raised.Enqueue(e);
+                if (raised.Count >= count)
+                {
+                    completion.TrySetResult(raised.Take(count).ToArray());
+                }
+            });
             start();
             return await completion.Task.WaitAsync(TimeSpan.FromSeconds(30));
         }

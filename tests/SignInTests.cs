@@ -132,6 +132,18 @@ namespace Tests
             SignOnCompletedEventArgs unreachable = await Event<SignOnCompletedEventArgs>(h => configuration.SignInComplete += h,
                 () => configuration.AuthenticateCrossRealm(Credentials("alice@contoso.com", "alice-pass"), "urn:crm:stand-in", new Uri(_fixture.Server.OrgRoot)));
             Assert.IsType<ArgumentException>(unreachable.Error);
+
+            // Two STSs loading at once on a new configuration, after a failed load: each sign-in waits for its own STS.
+            configuration = await Configuration("fed");
+            await Event<SignOnCompletedEventArgs>(h => configuration.SignInComplete += h,
+                () => configuration.AuthenticateCrossRealm(Credentials("alice@contoso.com", "alice-pass"), "urn:crm:stand-in", new Uri(_fixture.Server.OrgRoot)));
+            SignOnCompletedEventArgs[] both = await Events<SignOnCompletedEventArgs>(h => configuration.SignInComplete += h, () => Serially(() =>
+            {
+                configuration.AuthenticateCrossRealm(Credentials("bob@fabrikam.com", "bob-pass"), "urn:crm:stand-in", home);
+                configuration.AuthenticateCrossRealm(Credentials("alice@contoso.com", "alice-pass"), "urn:crm:stand-in", new Uri(_fixture.Server.StsRoot));
+                return true;
+            }), 2);
+            Assert.Equal(new[] { _fixture.Server.HomeStsRoot, _fixture.Server.StsRoot }.OrderBy(r => r), both.Select(e => e.Error == null ? Issuer(e.Result) : e.Error.Message).OrderBy(r => r));
         }
 
         [Fact]

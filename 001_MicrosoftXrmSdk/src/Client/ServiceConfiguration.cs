@@ -35,7 +35,6 @@ namespace Microsoft.Xrm.Sdk.Client
         private LiveIDTokenManager _liveIdTokenManager;
         private ServiceEndpoint currentServiceEndpoint;
         private ClientCredentials liveIdUserCredentials;
-        private EventHandler<IdentityProvidersLoadCompletedEventArgs> identityProvidersHandler;
 
         private ServiceConfiguration()
         { }
@@ -375,23 +374,30 @@ namespace Microsoft.Xrm.Sdk.Client
                 }
                 else
                 {
-                    // After a load, the STS is checked again. Loaded metadata with no issuers for
-                    // this STS is reported as a sign-in failure rather than running the action.
+                    // The handler waits for this STS's own load and ignores loads of other STSs.
+                    // After it, the STS is checked again. A failed load was already reported by
+                    // its failure callback. Loaded metadata with no issuers for this STS is
+                    // reported as a sign-in failure rather than running the action.
                     eventHandler = (s, e) =>
                     {
+                        if (!crossRealmSts.Equals(((ServiceEndpointMetadata)s).ServiceUri))
+                        {
+                            return;
+                        }
+
                         this.CrossRealmIssuersLoaded -= eventHandler;
                         if (CrossRealmIssuerEndpointsAvailableForSts(crossRealmSts))
                         {
                             authenticateAction();
                         }
-                        else
+                        else if (e == null)
                         {
                             FireAuthenticationFailureEvent(new ArgumentException("No issuer endpoints found at the specified Cross Realm STS", "crossRealmSts"));
                         }
                     };
 
-                    // The handler removes itself when it runs, so a later cross-realm load, for
-                    // this or another STS, does not run this sign-in again.
+                    // The handler removes itself when its STS's load ends, loaded or failed, so a
+                    // later cross-realm load does not run this sign-in again.
                     this.CrossRealmIssuersLoaded += eventHandler;
 
                     try
@@ -437,15 +443,20 @@ namespace Microsoft.Xrm.Sdk.Client
 
             if (this.CrossRealmIssuersLoaded != null)
             {
-                this.CrossRealmIssuersLoaded(this, null);
+                this.CrossRealmIssuersLoaded(serviceEndpointMetadata, null);
             }
         }
 
         private void CrossRealmMetadataLoadFailureCallback(object sender, ServiceMetadataLoadedEventArgs e)
         {
             // A load failure is reported through SignInComplete, including on the
-            // AuthenticationComplete-based online path.
+            // AuthenticationComplete-based online path. The sign-ins waiting for this STS are
+            // then told, with the failure's arguments, so they stop waiting.
             FireAuthenticationFailureEvent(new ArgumentException("The specified Cross Realm STS is invalid or unreachable", "crossRealmSts"));
+            if (this.CrossRealmIssuersLoaded != null)
+            {
+                this.CrossRealmIssuersLoaded(sender, e);
+            }
         }
 
         private void FireAuthenticationFailureEvent(Exception exception)
@@ -1130,22 +1141,25 @@ namespace Microsoft.Xrm.Sdk.Client
 
         private void GetIdentityProviderInternal(string userPrincipalName, EventHandler<IdentityProvidersLoadCompletedEventArgs> callback = null)
         {
+            // Each lookup keeps its own handler, so lookups started before an earlier one
+            // completes each answer their own caller.
+            EventHandler<IdentityProvidersLoadCompletedEventArgs> identityProvidersHandler;
             if (callback == null)
             {
                 // With no callback, the result is raised through IdentityProviderLoaded, which
                 // throws if that event has no subscribers.
-                this.identityProvidersHandler = (s, args) => this.IdentityProviderLoaded(this, args);
+                identityProvidersHandler = (s, args) => this.IdentityProviderLoaded(this, args);
             }
             else
             {
-                this.identityProvidersHandler = callback;
+                identityProvidersHandler = callback;
             }
 
             var onlineTrustConfig = this.TryGetOnlineTrustConfiguration();
             if (onlineTrustConfig == null)
             {
                 // With no online trust configuration, the handler receives null arguments at once.
-                this.identityProvidersHandler(this, null);
+                identityProvidersHandler(this, null);
             }
             else
             {
