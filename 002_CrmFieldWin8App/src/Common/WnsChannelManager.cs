@@ -70,17 +70,22 @@ namespace CrmField.Win8App.Common {
                                                                   </entity>
                                                                 </fetch>");
                         var channels = await service.RetrieveMultipleAsync<fsapp_clientchannel>(query);
+                        var repointed = false;
                         foreach(var ch in channels){
                             if(ch.fsapp_uri == localChannel){
                                 var channel = new Entity("fsapp_clientchannel");
                                 channel.Attributes["fsapp_uri"] = WnsChannelManager.Channel.Uri;
                                 channel.Id = ch.fsapp_clientchannelId.Value;
                                 await service.UpdateAsync(channel);
+                                repointed = true;
                             }
                         }
                         // Stored only after all updates finish, so if any update throws the old
-                        // URI stays local and the next run retries the whole set.
-                        Windows.Storage.ApplicationData.Current.LocalSettings.Values["WnsChannel"] = WnsChannelManager.Channel.Uri;
+                        // URI stays local and the next run retries the whole set. When no active
+                        // record held the old URI, the setting is cleared instead and this device
+                        // registers anew, as on its first run.
+                        Windows.Storage.ApplicationData.Current.LocalSettings.Values["WnsChannel"] = repointed ? WnsChannelManager.Channel.Uri : null;
+                        if(!repointed) await WnsChannelManager.NotifyCrm();
                     }
                 }
             }catch(Exception ex){

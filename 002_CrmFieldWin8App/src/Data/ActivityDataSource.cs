@@ -79,8 +79,16 @@ namespace CrmField.Win8App.Data
                 {
                     throw new ActivityDataSourceException("Could not retrieve from service", e);
                 }
-                ads.SaveToFile();
-                CurrentDataSource = ads;
+                // The save is awaited, so its failure reaches the caller and no later save
+                // overlaps it; the loaded appointments are kept either way.
+                try
+                {
+                    await ads.SaveToFile();
+                }
+                finally
+                {
+                    CurrentDataSource = ads;
+                }
             }
         }
 

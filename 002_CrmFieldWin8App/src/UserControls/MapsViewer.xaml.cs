@@ -86,6 +86,8 @@ namespace CrmField.Win8App.UserControls
                         MapLayer.SetPosition(_pushpin, location);
                         map.Children.Add(_pushpin);
                     }
+
+                    await geocodeService.CloseAsync();
                 }
                 catch (Exception)
                 {
