@@ -1002,19 +1002,19 @@ namespace Microsoft.Xrm.Sdk.Client
                 // no completion event is raised.
                 if (authenticationCredentials.HomeRealm == null)
                 {
-                    string userPrinciaplName;
+                    string userPrincipalName;
                     if(string.IsNullOrEmpty(authenticationCredentials.UserPrincipalName))
                     {
                         // Falls back to the credential user name. It must contain '@', or the
                         // assert in GetUserPrincipalName fails.
-                        userPrinciaplName = GetUserPrincipalName(authenticationCredentials.ClientCredentials);
+                        userPrincipalName = GetUserPrincipalName(authenticationCredentials.ClientCredentials);
                     }
                     else
                     {
-                        userPrinciaplName = authenticationCredentials.UserPrincipalName;
+                        userPrincipalName = authenticationCredentials.UserPrincipalName;
                     }
 
-                    this.GetIdentityProviderInternal(userPrinciaplName, (s, args) =>
+                    this.GetIdentityProviderInternal(userPrincipalName, (s, args) =>
                     {
                         IdentityProvider identityProvider = args.Result;
                         // The lookup passes a null result when no trust configuration exists; this
