@@ -43,14 +43,14 @@ namespace CrmField.Win8App.Data
                     ActivityDataSource ads = null;
                     using (IInputStream dsStream = await dsFile.OpenSequentialReadAsync())
                     {
-                        var jsonSerializer = new DataContractSerializer(typeof(ActivityDataSource), new DataContractSerializerSettings
+                        var serializer = new DataContractSerializer(typeof(ActivityDataSource), new DataContractSerializerSettings
                         {
                             PreserveObjectReferences = true
                         });
                         // PreserveObjectReferences is required because each item points to its
                         // Group and each group lists its items. Without it that cycle cannot be
                         // read back, and shared instances would come back as separate copies.
-                        ads = (ActivityDataSource)jsonSerializer.ReadObject(dsStream.AsStreamForRead());
+                        ads = (ActivityDataSource)serializer.ReadObject(dsStream.AsStreamForRead());
                     }
                     CurrentDataSource = ads;
                     return;
@@ -269,13 +269,13 @@ namespace CrmField.Win8App.Data
                 MemoryStream dsStream = new MemoryStream();
                 // These settings must match the reader in LoadFromFileOrService, or the cached
                 // file will not read back with the item and group links intact.
-                var jsonSerializer = new DataContractSerializer(typeof(ActivityDataSource),new DataContractSerializerSettings
+                var serializer = new DataContractSerializer(typeof(ActivityDataSource),new DataContractSerializerSettings
                 {
                     PreserveObjectReferences = true
                 });
                 // The object is serialized into memory first, so a serialization failure throws
                 // before the existing cache file is replaced.
-                jsonSerializer.WriteObject(dsStream, this);
+                serializer.WriteObject(dsStream, this);
 
                 var localFolder = ApplicationData.Current.LocalFolder;
                 var dataFile = await localFolder.CreateFileAsync(
@@ -319,12 +319,12 @@ namespace CrmField.Win8App.Data
             {
                 var OrgService = await CrmContextManager.GetConnectionAsync();
 
-                // State 1 with status 8 closes the appointment on the server, matching the status
-                // that MarkComplete set locally.
+                // The Closed state with status 8 closes the appointment on the server, matching
+                // the status that MarkComplete set locally.
                 SetStateRequest updateState = new SetStateRequest
                 {
                     EntityMoniker = new EntityReference("serviceappointment", appointment.ActivityId.Value),
-                    State = new OptionSetValue(1),
+                    State = new OptionSetValue((int)ServiceAppointmentState.Closed),
                     Status = new OptionSetValue(8)
                 };
                 await OrgService.ExecuteAsync<SetStateRequest, SetStateResponse>(updateState);
